@@ -1,0 +1,4 @@
+$namespace.register("Bravanex.Web.ClientScripts");
+
+$global.Bravanex.Web.ClientScripts.SessionStorage = function () {
+};

@@ -1,0 +1,4 @@
+$namespace.register("Bravanex.Web.UI.ClientScripts");
+
+$global.Bravanex.Web.UI.ClientScripts.PageManager = function () {
+};
