@@ -51,9 +51,8 @@ namespace Bravanex.Web.Build
 
             var buildEngine = (IBuildEngine)AppDomain.CurrentDomain.GetData("BuildEngine");
             string[] filePaths = null;
-            // Entries are split on commas, not semicolons.
             if (FilePaths != null)
-                filePaths = FilePaths.Split(',');
+                filePaths = FilePaths.Split(';');
 
             // Uses the first .csproj here and keeps Content items whose Include ends exactly in
             // ".resx", made absolute against the project folder.

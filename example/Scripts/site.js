@@ -1,0 +1,4 @@
+// The example site's own script.
+function siteGreeting(name) {
+    return "Hello, " + name;
+}
