@@ -300,12 +300,13 @@ namespace Bravanex.Web.UI
             // External URLs and standalone references are never merged and are linked after the
             // combined file. Single throws if a reference id matches no include or more than one.
             themeReferences.AddRange(References.Where(reference => AllIncludes.Single(some => some.Id == reference.RefId).Kind == ResourceKind.ExternalUrl || reference.Standalone == true).Select(reference => AllIncludes.Single(some => some.Id == reference.RefId)));
-            // On the pass that builds the file, theme includes were already collected in the loop
-            // above. On later passes the loop is skipped, so they are collected here. Either way,
-            // theme includes get their own link tags and are never merged.
+            // On the pass that builds the file, theme includes that are not standalone were
+            // already collected in the loop above. On later passes the loop is skipped, so they
+            // are collected here. Either way, theme includes get their own link tags and are never
+            // merged.
             if (!recreate)
             {
-                themeReferences.AddRange(References.Where(reference => IsThemeInclude(reference.RefId)).Select(reference => GetThemeInclude(reference.RefId)));
+                themeReferences.AddRange(References.Where(reference => !reference.Standalone && IsThemeInclude(reference.RefId)).Select(reference => GetThemeInclude(reference.RefId)));
             }
 
             foreach (IncludeElement include in themeReferences)

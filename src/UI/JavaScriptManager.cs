@@ -529,9 +529,10 @@ namespace Bravanex.Web.UI
                             ResourceKind.ExternalUrl)
                     .Select(reference => AllIncludes.Single(some => some.Id == reference.RefId)).ToList();
 
-            // Adds the includes of excluded references. They are written after external ones in
-            // include order, not reference order.
-            excludedJQueryDependenciesIncludes.AddRange(AllIncludes.Where(include => excludedReferences.Contains(include.Id)));
+            // Adds the includes of excluded references that are not external, which the list
+            // holds already. They are written after external ones in include order, not reference
+            // order.
+            excludedJQueryDependenciesIncludes.AddRange(AllIncludes.Where(include => excludedReferences.Contains(include.Id) && include.Kind != ResourceKind.ExternalUrl));
 
             foreach (var include in excludedJQueryDependenciesIncludes)
             {

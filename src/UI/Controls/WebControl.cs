@@ -46,7 +46,9 @@ namespace Bravanex.Web.UI.Controls
                     using (var xmlWriter = XmlWriter.Create(stream,
                         new XmlWriterSettings() {
                             CloseOutput = true,
-                            Encoding = Encoding.UTF8,
+                            // UTF-8 without a byte order mark keeps the decoded string free of a
+                            // leading BOM character.
+                            Encoding = new UTF8Encoding(false),
                             ConformanceLevel = ConformanceLevel.Fragment
                         })) {
                         // Children go through an XmlWriter with fragment conformance, so several
@@ -54,8 +56,6 @@ namespace Bravanex.Web.UI.Controls
                         RenderControl(xmlWriter);
                         xmlWriter.Flush();
                         stream.Position = 0;
-                        // StreamWriter defaults to UTF-8 without a byte order mark, which keeps
-                        // the decoded string free of a leading BOM character.
                         writer.Write(Encoding.UTF8.GetString(stream.ToArray()));
                     }
                 }
