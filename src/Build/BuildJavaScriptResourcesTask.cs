@@ -36,12 +36,14 @@ namespace Bravanex.Web.Build
         public override bool Execute()
         {
             // Loads any assembly whose name contains "Bravanex.Web" from Bin under the working
-            // directory, and other requests fall through.
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            // directory, and other requests fall through. The handler is removed at the end of the
+            // run.
+            ResolveEventHandler resolve = (sender, args) =>
             {
                 if (args.Name.Contains("Bravanex.Web")) return Assembly.LoadFrom(Environment.CurrentDirectory + "\\Bin\\Bravanex.Web.dll");
                 return null;
             };
+            AppDomain.CurrentDomain.AssemblyResolve += resolve;
 
             var configurationFile = new ExeConfigurationFileMap { ExeConfigFilename = Path.Combine(CurrentDirectory, "Web.config") };
             var configuration = ConfigurationManager.OpenMappedExeConfiguration(configurationFile, ConfigurationUserLevel.None);             
@@ -68,17 +70,17 @@ namespace Bravanex.Web.Build
             string file; // Processing path, e.g.: /Resources/Default.en-US.resx.
             string jsResourceFilePath;
             string jsResourceOpbjectString;
-            // The pattern is unanchored, so any dot plus two letters counts as a culture suffix,
-            // e.g. "Default.en-US" or "Default.en".
-            string cultureStringPattern = @"(\.[a-zA-Z]{2}-[a-zA-Z]{2})|(\.[a-zA-Z]{2})";
+            // Only a last part of two letters, with or without a region, counts as a culture
+            // suffix, e.g. "Default.en-US" or "Default.en", but not "Default.aspx".
+            string cultureStringPattern = @"((\.[a-zA-Z]{2}-[a-zA-Z]{2})|(\.[a-zA-Z]{2}))$";
             if (filePaths != null && filePaths.Length > 0)
             {
                 foreach (var s in filePaths)
                 {
                     file = s;
-                    // Only the file name is kept, and extra entries are read from the JavaScript
-                    // output folder.
-                    resourceFilesPath.Add(System.IO.Path.Combine(RuntimeEnvironment.JsResourceAbsolutePath, System.IO.Path.GetFileName(file)));
+                    // Relative entries, bare file names among them, are read from the JavaScript
+                    // output folder, and absolute ones as given.
+                    resourceFilesPath.Add(System.IO.Path.Combine(RuntimeEnvironment.JsResourceAbsolutePath, file));
                 }
             }
 
@@ -119,6 +121,7 @@ namespace Bravanex.Web.Build
                 }
             }
 
+            AppDomain.CurrentDomain.AssemblyResolve -= resolve;
             return true;
         }
 

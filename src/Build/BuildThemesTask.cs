@@ -24,9 +24,9 @@ namespace Bravanex.Web.Build
         public override bool Execute()
         {
             // Resolves Bravanex.Web from the Bin folder under the process working directory, so the
-            // section types that Web.config names can load during the build. A new handler is
-            // added on every run and never removed.
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, args) =>
+            // section types that Web.config names can load during the build. The handler is
+            // removed at the end of the run.
+            ResolveEventHandler resolve = (sender, args) =>
             {
                 if (args.Name.Contains("Bravanex.Web"))
                 {
@@ -37,6 +37,7 @@ namespace Bravanex.Web.Build
                     return null;
                 }
             };
+            AppDomain.CurrentDomain.AssemblyResolve += resolve;
 
             // Opening Web.config through a file map lets the build read the same sections without
             // a hosted web application.
@@ -98,9 +99,17 @@ namespace Bravanex.Web.Build
                     if (include.Kind == ResourceKind.Directory && !string.IsNullOrEmpty(include.Version) || include.Kind == ResourceKind.File)
                     {
                         absoluteCommonIncludePath = Path.Combine(absoluteCommonOutputPath, include.Source);
-                        // Only the copy in the cache is renamed. Source is updated in memory and
-                        // never saved, so bundle reads below find the versioned name.
-                        File.Move(absoluteCommonIncludePath, FileNameUtility.ChangeVersionInName(absoluteCommonIncludePath, include.Version));
+                        // Only the copy in the cache is renamed, a folder as a folder. Source is
+                        // updated in memory and never saved, so bundle reads below find the
+                        // versioned name.
+                        if (include.Kind == ResourceKind.Directory)
+                        {
+                            Directory.Move(absoluteCommonIncludePath, FileNameUtility.ChangeVersionInName(absoluteCommonIncludePath, include.Version));
+                        }
+                        else
+                        {
+                            File.Move(absoluteCommonIncludePath, FileNameUtility.ChangeVersionInName(absoluteCommonIncludePath, include.Version));
+                        }
 
                         // Change the path of include in config to point at version instead
                         // This way we omit changing the include file declaration
@@ -190,6 +199,7 @@ namespace Bravanex.Web.Build
                 }
             }
 
+            AppDomain.CurrentDomain.AssemblyResolve -= resolve;
             return true;
         }
     }
