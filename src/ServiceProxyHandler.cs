@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
 using System.Web;
 using System.Threading.Tasks;
 using Bravanex.Web.Serialization;
@@ -11,11 +12,6 @@ namespace Bravanex.Web
     /// </summary>
     public abstract class ServiceProxyHandler : IHttpAsyncHandler
     {
-        Action RequestAction {
-            get;
-            set;
-        }
-
         public bool IsReusable {
             get {
                 return true;
@@ -100,9 +96,11 @@ namespace Bravanex.Web
         /// <param name="extraData">传递给异步处理程序使用的提供附加数据的对象</param>
         public IAsyncResult BeginProcessRequest( HttpContext context, AsyncCallback cb, object extraData )
         {
-            RequestAction = () => ProcessRequest(context);
+            // A local delegate per request: the handler is reusable, so requests may overlap on
+            // one instance.
+            Action requestAction = () => ProcessRequest(context);
 
-            return RequestAction.BeginInvoke(cb, extraData);
+            return requestAction.BeginInvoke(cb, extraData);
         }
         /// <summary>
         /// Http 请求异步处理完毕
@@ -110,8 +108,9 @@ namespace Bravanex.Web
         /// <param name="result">异步请求的支持状态</param>
         public void EndProcessRequest( IAsyncResult result )
         {
-            // Any exception from ProcessRequest is rethrown here.
-            RequestAction.EndInvoke(result);
+            // Any exception from ProcessRequest is rethrown here. The delegate that began the
+            // request comes with its result.
+            ((Action)((AsyncResult)result).AsyncDelegate).EndInvoke(result);
 
         }
     }
