@@ -36,6 +36,10 @@ namespace Bravanex.Web.UI
         /// the list.
         /// </summary>
         private static volatile List<IncludeElement> _dynamicIncludes = new List<IncludeElement>();
+        /// <summary>
+        /// Taken while a combined file is checked and built.
+        /// </summary>
+        private static readonly object _combineLock = new object();
         private readonly List<ResourceReference> _references = new List<ResourceReference>();
         private string combinedFileName;
 
@@ -75,7 +79,11 @@ namespace Bravanex.Web.UI
             {
                 List<IncludeElement> allIncludes = new List<IncludeElement>();
                 allIncludes.AddRange(StaticIncludes);
-                allIncludes.AddRange(DynamicIncludes);
+                // Read and written under the list's lock, as every request shares it.
+                lock (DynamicIncludes)
+                {
+                    allIncludes.AddRange(DynamicIncludes);
+                }
                 allIncludes.AddRange(ThemeIncludes);
                 return new ReadOnlyCollection<IncludeElement>(allIncludes);
             }
@@ -236,7 +244,9 @@ namespace Bravanex.Web.UI
 
             // The merged file is built only when no file exists yet for the current CacheVersion.
             // After that it is reused as is, so changed sources or a changed list of references
-            // show up only once CacheVersion changes.
+            // show up only once CacheVersion changes. One request at a time checks and builds it,
+            // so a concurrent render waits for the whole file instead of creating it too.
+            lock (_combineLock)
             if (!File.Exists(cachedCombinedFileName))
             {
                 using (FileStream fileStream = File.Create(cachedCombinedFileName))
@@ -409,7 +419,9 @@ namespace Bravanex.Web.UI
         /// <param name="kind"><see cref="ResourceKind"/> of the include</param>
         public void RegisterInclude(string id, string source, ResourceKind kind)
         {
-            // A duplicate id is ignored, so the first registration wins.
+            // A duplicate id is ignored, so the first registration wins. The check and the add hold
+            // the list's lock together.
+            lock (DynamicIncludes)
             if (!IncludeExists(id))
             {
                 IncludeElement include = new IncludeElement
@@ -563,7 +575,7 @@ namespace Bravanex.Web.UI
             var theme = Bravanex.Web.Configuration.CalipsoSection.Current.CssManager.Theming.Themes.Cast<ThemeElement>().Single(one => one.Id == themeId);
             string basePath = theme.BasePath;
 
-            if (basePath.Last() != '/' || basePath.Last() != '\\')
+            if (basePath.Last() != '/' && basePath.Last() != '\\')
             {
                 basePath += '/';
             }
@@ -583,7 +595,7 @@ namespace Bravanex.Web.UI
             
             string cachePath = Bravanex.Web.Configuration.CalipsoSection.Current.CssManager.Theming.CachePath;
 
-            if (cachePath.Last() != '/' || cachePath.Last() != '\\')
+            if (cachePath.Last() != '/' && cachePath.Last() != '\\')
             {
                 cachePath += '/';
             }

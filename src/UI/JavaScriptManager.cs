@@ -50,6 +50,11 @@ namespace Bravanex.Web.UI
         private static volatile ICollection<IncludeElement> _dynamicIncludes = new List<IncludeElement>();
 
         /// <summary>
+        /// Taken while a combined file is checked and built
+        /// </summary>
+        private static readonly Object _combineLock = new Object();
+
+        /// <summary>
         /// List of dynamically registered scripts
         /// </summary>
         private readonly List<ResourceReference> _references = new List<ResourceReference>();
@@ -119,7 +124,11 @@ namespace Bravanex.Web.UI
                 // Static includes are read from configuration on every access, so edits to
                 // web.config are picked up without a restart.
                 all.AddRange(StaticIncludes); // do not cache: web.config may have been changed...
-                all.AddRange(DynamicIncludes);
+                // Every request shares the dynamic list, so it is read and written under its lock.
+                lock (DynamicIncludes)
+                {
+                    all.AddRange(DynamicIncludes);
+                }
                 return new ReadOnlyCollection<IncludeElement>(all);
             }
         }
@@ -441,7 +450,9 @@ namespace Bravanex.Web.UI
                     reference =>
                         (!AlreadyRegisteredReferences.Contains(reference.RefId) && !excludedReferences.Contains(reference.RefId)));
            
-            // compress only if file doesn't exist...
+            // compress only if file doesn't exist... One request at a time checks and builds it, so
+            // a concurrent render waits for the whole file instead of creating it too.
+            lock (_combineLock)
             if (!File.Exists(outputFileName))
             {
                 using (var fileStream = File.Create(outputFileName))
@@ -585,7 +596,9 @@ namespace Bravanex.Web.UI
         public void RegisterInclude(String id, String source, ResourceKind kind)
         {
             // A duplicate id is silently ignored, so the first source registered under an id wins,
-            // whether it came from the static includes or an earlier dynamic call.
+            // whether it came from the static includes or an earlier dynamic call. The check and
+            // the add hold the list's lock together.
+            lock (DynamicIncludes)
             if(AllIncludes.Count(include=>include.Id == id) == 0)
             {
                 IncludeElement includeElement =

@@ -10,16 +10,19 @@ using System.Threading;
 namespace Bravanex.Web.Tests
 {
     // A copy of the example, with the Checks page added, served by example/start on a loopback
-    // port of its own until Dispose stops it.
+    // port of its own until Dispose stops it. It serves once readyPath answers.
     public class Site : ExampleCopy
     {
         private readonly Process _start;
         private readonly StringBuilder _output = new StringBuilder();
         internal readonly HttpClient Client = new HttpClient(new HttpClientHandler { UseCookies = false });
 
-        public Site(bool debug) : base(debug)
+        private readonly string _readyPath;
+
+        public Site(bool debug, string readyPath = "Default.aspx") : base(debug)
         {
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Pages", "Checks.aspx"), Path.Combine(Folder, "Checks.aspx"));
+            _readyPath = readyPath;
 
             var port = FreePort();
             Client.BaseAddress = new Uri("http://127.0.0.1:" + port + "/");
@@ -75,7 +78,7 @@ namespace Bravanex.Web.Tests
         {
             try
             {
-                return Get("Default.aspx").StatusCode == HttpStatusCode.OK;
+                return Get(_readyPath).StatusCode == HttpStatusCode.OK;
             }
             catch (AggregateException)
             {

@@ -159,6 +159,22 @@ namespace Bravanex.Web.Tests
         }
 
         [Fact]
+        public void ConcurrentFirstRequestsAllRenderThePage()
+        {
+            // No page of this site has run before the requests come in together.
+            using (var site = new Site(false, "Scripts/site.js"))
+            {
+                ServicePointManager.FindServicePoint(site.Client.BaseAddress).ConnectionLimit = 16;
+                var pages = Enumerable.Range(0, 16).Select(request => site.Client.GetAsync("Default.aspx")).ToArray();
+
+                Assert.All(pages, page => Assert.Equal(HttpStatusCode.OK, page.Result.StatusCode));
+                Assert.Equal(HttpStatusCode.OK, site.Get("Default.aspx").StatusCode);
+                Assert.Contains("pageSettings={theme:\"blue\"}", site.Text("Cache/Scripts/example.1.js"));
+                Assert.StartsWith("/* The example site's style. */body{", site.Text("Cache/Styles/example.5.css"));
+            }
+        }
+
+        [Fact]
         public void ExternalStandaloneScriptIsLinkedOnce()
         {
             Assert.Single(Page.Scripts(_site.Text("Checks.aspx")), "https://maps.example.org/api.js");
