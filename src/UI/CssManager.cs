@@ -32,8 +32,8 @@ namespace Bravanex.Web.UI
 
         /// <summary>
         /// Shared by every request and page in the app domain, and grows by one entry for each new
-        /// id passed to RegisterInclude. volatile covers only the field reference, not access to
-        /// the list.
+        /// id passed to RegisterInclude. volatile covers only the field reference; the list itself
+        /// is read and written under its own lock.
         /// </summary>
         private static volatile List<IncludeElement> _dynamicIncludes = new List<IncludeElement>();
         /// <summary>
