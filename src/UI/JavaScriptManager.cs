@@ -183,8 +183,7 @@ namespace Bravanex.Web.UI
         {
             get
             {
-                var result = CalipsoSection.Current.JavaScriptManager.DependencyConventionPrefix + "jquery";
-                return result;
+                return CalipsoSection.Current.JavaScriptManager.DependencyConventionPrefix + "jquery";
             }
         }
 
@@ -195,8 +194,7 @@ namespace Bravanex.Web.UI
         {
             get
             {
-                var result =CalipsoSection.Current.JavaScriptManager.DependencyConventionPrefix + "joopl";
-                return result;
+                return CalipsoSection.Current.JavaScriptManager.DependencyConventionPrefix + "joopl";
             }
         }
 
@@ -238,7 +236,7 @@ namespace Bravanex.Web.UI
                 // compress any javascript created when on app is being rendered
                 // save them and register any reference
 
-                String id = null, source = (WebConfigurationManager.GetSection("calipso") as CalipsoSection).JavaScriptManager.AfterLoadConventionPrefix + "//{0}";
+                String id = null, idFormat = (WebConfigurationManager.GetSection("calipso") as CalipsoSection).JavaScriptManager.AfterLoadConventionPrefix + "//{0}";
                 String filePath = null;
                 String fileName = null;
                 foreach (var script in Scripts)
@@ -264,7 +262,7 @@ namespace Bravanex.Web.UI
                     }
 
                     // The id is the after-load prefix followed by "//" and the script key.
-                    id = String.Format(source, script.Key);
+                    id = String.Format(idFormat, script.Key);
 
                     RegisterInclude(
                         id,
@@ -279,7 +277,6 @@ namespace Bravanex.Web.UI
 
             if (HttpContext.Current.IsDebuggingEnabled)
             {
-                String includeId = null;
                 IncludeElement include = null;
                 Boolean firstScriptAdded = true;
                 // In debug, the jQuery and jOOPL references are linked first and every other
@@ -295,8 +292,6 @@ namespace Bravanex.Web.UI
                     {
                         include = AllIncludes.Single(some => some.Id == reference.RefId);
 
-                        includeId = include.Source;
-
                         if (firstScriptAdded)
                         {
                             // A line feed is written before the first script element only.
@@ -306,7 +301,7 @@ namespace Bravanex.Web.UI
 
                         WriteScriptElement(
                             writer,
-                            includeId);
+                            include.Source);
 
                         // followed by a line feed
                         writer.WriteRaw("\n");
@@ -683,7 +678,7 @@ namespace Bravanex.Web.UI
 
                     if (References.Count > 0 && index >= 0)
                     {
-                        References.Insert(index = index + 1, reference);
+                        References.Insert(index + 1, reference);
                     }
                     else
                     {
