@@ -471,26 +471,26 @@ namespace Bravanex.Web.UI
         private static void CreateThemeCache()
         {
             ThemingElement theming = CalipsoSection.Current.CssManager.Theming;
-            string physicalPath = HostingEnvironment.ApplicationVirtualPath;
+            string cacheVirtualPath = HostingEnvironment.ApplicationVirtualPath;
             
             // Trailing separators are normalised so the later Combine calls treat the following
             // segments as relative to a folder.
-            if (physicalPath.Last() != '/')
+            if (cacheVirtualPath.Last() != '/')
             {
-                physicalPath += '/';
+                cacheVirtualPath += '/';
             }
 
-            physicalPath = VirtualPathUtility.Combine(physicalPath, theming.CachePath);
+            cacheVirtualPath = VirtualPathUtility.Combine(cacheVirtualPath, theming.CachePath);
 
-            if (physicalPath.Last() != '/' && physicalPath.Last() != '\\')
+            if (cacheVirtualPath.Last() != '/' && cacheVirtualPath.Last() != '\\')
             {
-                physicalPath += '/';
+                cacheVirtualPath += '/';
             }
 
             // Common includes are loaded only when a base path is configured.
             if (!String.IsNullOrEmpty(theming.Common.BasePath))
             {
-                string basePath = VirtualPathUtility.Combine(physicalPath, theming.Common.BasePath);
+                string basePath = VirtualPathUtility.Combine(cacheVirtualPath, theming.Common.BasePath);
 
                 if (basePath.Last() != '/' && basePath.Last() != '\\')
                 {
@@ -525,7 +525,7 @@ namespace Bravanex.Web.UI
 
             foreach (ThemeElement theme in Bravanex.Web.Configuration.CalipsoSection.Current.CssManager.Theming.Themes.Cast<ThemeElement>())
             {
-                tempBasePath = VirtualPathUtility.Combine(physicalPath, theme.BasePath);
+                tempBasePath = VirtualPathUtility.Combine(cacheVirtualPath, theme.BasePath);
                 
                 if (!String.IsNullOrEmpty(theme.Version))
                 {
@@ -549,14 +549,14 @@ namespace Bravanex.Web.UI
                     tempIncludes.Add(include);
                 }
 
-                foreach (ReferenceGroupElement include in theme.Combine)
+                foreach (ReferenceGroupElement group in theme.Combine)
                 {
-                    include.Source = VirtualPathUtility.Combine(tempBasePath, include.Source.TrimStart('/').TrimStart('\\'));
+                    group.Source = VirtualPathUtility.Combine(tempBasePath, group.Source.TrimStart('/').TrimStart('\\'));
 
                     tempIncludes.Add(new IncludeElement
                     {
-                        Id = include.Id,
-                        Source = include.Source,
+                        Id = group.Id,
+                        Source = group.Source,
                         Kind = ResourceKind.File
                     });
                 }
@@ -584,8 +584,7 @@ namespace Bravanex.Web.UI
             // "blue/" and then "blue2/" with version "2".
             if (!String.IsNullOrEmpty(theme.Version))
             {
-                int idx = -1;
-                idx = basePath.LastIndexOfAny(new Char[] { '/', '\\' });
+                int idx = basePath.LastIndexOfAny(new Char[] { '/', '\\' });
                 if (idx == -1)
                 {
                     idx = basePath.Length - 1;

@@ -16,7 +16,7 @@ namespace Bravanex.Web.UI.Controls
 
         public Page CurrentPage {
             get {
-                return (Page)Page;
+                return Page;
             }
         }
 
