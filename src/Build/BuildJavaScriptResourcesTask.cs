@@ -51,7 +51,6 @@ namespace Bravanex.Web.Build
 
             System.Diagnostics.Trace.WriteLine("Building ResX files into JSON files...");
 
-            var buildEngine = (IBuildEngine)AppDomain.CurrentDomain.GetData("BuildEngine");
             string[] filePaths = null;
             if (FilePaths != null)
                 filePaths = FilePaths.Split(';');
@@ -67,20 +66,18 @@ namespace Bravanex.Web.Build
                                        .ToList();
 
             string cultureString; // (e.g.. "en-US")
-            string file; // Processing path, e.g.: /Resources/Default.en-US.resx.
             string jsResourceFilePath;
-            string jsResourceOpbjectString;
+            string jsResourceObjectString;
             // Only a last part of two letters, with or without a region, counts as a culture
             // suffix, e.g. "Default.en-US" or "Default.en", but not "Default.aspx".
             string cultureStringPattern = @"((\.[a-zA-Z]{2}-[a-zA-Z]{2})|(\.[a-zA-Z]{2}))$";
             if (filePaths != null && filePaths.Length > 0)
             {
-                foreach (var s in filePaths)
+                foreach (var filePath in filePaths)
                 {
-                    file = s;
                     // Relative entries, bare file names among them, are read from the JavaScript
                     // output folder, and absolute ones as given.
-                    resourceFilesPath.Add(System.IO.Path.Combine(RuntimeEnvironment.JsResourceAbsolutePath, file));
+                    resourceFilesPath.Add(System.IO.Path.Combine(RuntimeEnvironment.JsResourceAbsolutePath, filePath));
                 }
             }
 
@@ -88,16 +85,16 @@ namespace Bravanex.Web.Build
                 Directory.CreateDirectory(RuntimeEnvironment.JsResourceAbsolutePath);
 
             jsResourceFilePath = null;
-            jsResourceOpbjectString = null;
+            jsResourceObjectString = null;
             cultureString = string.Empty;
-            foreach (var resourceFilePath in resourceFilesPath)
+            // Each file, e.g. /Resources/Default.en-US.resx.
+            foreach (var file in resourceFilesPath)
             {
-                file = resourceFilePath;
                 // Names without a culture suffix take the Web.config UI culture, while suffixed
                 // names already carry their own.
                 if (!System.Text.RegularExpressions.Regex.IsMatch(System.IO.Path.GetFileNameWithoutExtension(file), cultureStringPattern))
                 {
-                    cultureString = ((System.Web.Configuration.SystemWebSectionGroup)ConfigurationManager.OpenMappedExeConfiguration(configurationFile, ConfigurationUserLevel.None).GetSectionGroup("system.web")).Globalization.UICulture; ;
+                    cultureString = ((System.Web.Configuration.SystemWebSectionGroup)ConfigurationManager.OpenMappedExeConfiguration(configurationFile, ConfigurationUserLevel.None).GetSectionGroup("system.web")).Globalization.UICulture;
                 }
                 else
                 {
@@ -111,13 +108,13 @@ namespace Bravanex.Web.Build
 
                 // Both extensions are stripped, so every culture of "Default" registers as
                 // Resources.Default.
-                jsResourceOpbjectString = string.Format("$namespace.register(\"Bravanex.Web.Resources\"); \n\n $global.Bravanex.Web.Resources.{0} = {1};", System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetFileNameWithoutExtension(file)), JsonSerializer.Current.Serialize(ResXUtility.GetStringResources(file)));
+                jsResourceObjectString = string.Format("$namespace.register(\"Bravanex.Web.Resources\"); \n\n $global.Bravanex.Web.Resources.{0} = {1};", System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetFileNameWithoutExtension(file)), JsonSerializer.Current.Serialize(ResXUtility.GetStringResources(file)));
                 // Write only when no file exists at the unversioned path or its whole text
                 // differs.
-                if (!System.IO.File.Exists(jsResourceFilePath) || (System.IO.File.Exists(jsResourceFilePath) && jsResourceOpbjectString != System.IO.File.ReadAllText(jsResourceFilePath)))
+                if (!System.IO.File.Exists(jsResourceFilePath) || (System.IO.File.Exists(jsResourceFilePath) && jsResourceObjectString != System.IO.File.ReadAllText(jsResourceFilePath)))
                 {
                     // The written name carries the cache version from the "calipso" section.
-                    System.IO.File.WriteAllText(FileNameUtility.ChangeVersionInName(jsResourceFilePath, configurationSection.JavaScriptManager.CacheVersion), jsResourceOpbjectString);
+                    System.IO.File.WriteAllText(FileNameUtility.ChangeVersionInName(jsResourceFilePath, configurationSection.JavaScriptManager.CacheVersion), jsResourceObjectString);
                 }
             }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Bravanex.Web.Resources
 {
@@ -10,12 +9,10 @@ namespace Bravanex.Web.Resources
         {
             int i = 0;
             int index = -1;
-            var array = references.ToArray();
-
-            foreach (var reference in array) {
+            foreach (var reference in references) {
                 // Scans every element, so the result is the highest matching position; returns -1
                 // when nothing matches or the sequence is empty.
-                if (array[i].RefId.Contains(search)) {
+                if (reference.RefId.Contains(search)) {
                     index = i;
                 }
                 i++;
